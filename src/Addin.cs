@@ -70,6 +70,8 @@ namespace GSCAMToolbox
         // minimum EA version to use the dockable toolbox window
         protected const int MinEaVersionForDockable = 1113;
 
+        private readonly AddinBase _core;
+
         private readonly CommandHandlerLogic _commandHandler;
 
         /// <summary>

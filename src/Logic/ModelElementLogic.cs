@@ -16,7 +16,7 @@ namespace GSCAMToolbox.Logic
     /// chained scenarios from them, and inserts selected elements as instances or with their
     /// inherited ports.
     /// </summary>
-    public class ModelElementLogic
+    public static class ModelElementLogic
     {
         #region Private fields
         private const string RootPackageName = "Transformations";
@@ -178,7 +178,7 @@ namespace GSCAMToolbox.Logic
             return ElementToChildElementMap.TryGetValue(elementType, out returnValue) ? returnValue : ElementTypes.Component;
         }
 
-        public static ElementTypes GetElementTypeFromStereotype(string stereotype)
+        public static ElementTypes GetElementTypeFromStereotype(this string stereotype)
         {
             // Matching is by substring of each mapped stereotype, so "GSCAM::Use Case" is found
             // under both HighLevelUseCase and UseCase, and First takes whichever entry the
@@ -188,7 +188,7 @@ namespace GSCAMToolbox.Logic
                 .DefaultIfEmpty(ElementTypes.Component).First();
         }
 
-        public static string GetStereotypeFromElementType(ElementTypes elementType)
+        public static string GetStereotypeFromElementType(this ElementTypes elementType)
         {
             string[] returnValue;
             if (ElementToStereotypeMap.TryGetValue(elementType, out returnValue))
