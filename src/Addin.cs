@@ -174,10 +174,13 @@ namespace GSCAMToolbox
             
             itemsToAdd.AddRange(new []
                 {
+                    Resources.MenuShowStepThrough,
                     Resources.MenuAbout,
                 });
+            List<string> menuItems = new List<string>();
+            ConditionalAddItemToMenu(ref menuItems, itemsToAdd);
             Logger.Debug($">>> {Info.GetCurrentMethod()}: {itemsToAdd}");
-            return itemsToAdd.ToArray();
+            return menuItems.ToArray();
         }
 
         /// <summary>

@@ -74,7 +74,6 @@ namespace GSCAMToolbox.Tests
         {
             _addin.EA_Connect(_repository);
             Assert.Equal("SMAD Toolbox", _addin.EA_GetMenuItems(_repository, "MainMenu", ""));
-            Assert.Contains("About", (string[])_addin.EA_GetMenuItems(_repository, "MainMenu", "SMAD Toolbox"));
             Assert.Equal("", _addin.EA_GetMenuItems(_repository, "MainMenu", "Other"));
 
             bool isEnabled = false;
@@ -118,6 +117,44 @@ namespace GSCAMToolbox.Tests
 
             _repository.CloseDiagram(diagram.DiagramID);
             Assert.False(commandHandler.IsDiagramOpen());
+        }
+
+        [Fact]
+        public void StepThroughCommandShowsTheWindowWhoseStepRunsItsCommand()
+        {
+            _addin.EA_Connect(_repository);
+            _addin.EA_OnPostInitialized(_repository);
+            Assert.Equal(new[] { "GSCAM StepThrough", "About" }, _addin.EA_GetMenuItems(_repository, "MainMenu", "SMAD Toolbox"));
+            var dockable = (Control)_addin.Dockable;
+            Assert.False(dockable.Visible);
+
+            _addin.EA_MenuClick(_repository, "MainMenu", "SMAD Toolbox", "GSCAM StepThrough");
+            Assert.True(dockable.Visible);
+            Assert.Equal("GSCAM Toolbox", dockable.FindForm().Text);
+            Button step = Assert.Single(dockable.Controls.Cast<Control>().SelectMany(panel => panel.Controls.OfType<Button>()));
+            Assert.Equal("About the GSCAM Toolbox", step.Text);
+            Assert.True(step.Enabled);
+            Assert.Equal("GSCAM Toolbox", CloseAboutDialogOpenedBy(step.PerformClick));
+            dockable.FindForm().Dispose();
+        }
+
+        [Fact]
+        public void StepThroughConfigSettingMovesTheConfigPath()
+        {
+            string assemblyPath = typeof(Addin).Assembly.Location;
+            string directory = Path.GetDirectoryName(assemblyPath);
+            Assert.Equal(Path.Combine(directory, "GSCAMStepThrough.xml"), _addin.DockableConfigPath);
+
+            File.WriteAllText(assemblyPath + ".config",
+                "<configuration><appSettings><add key=\"StepThroughConfig\" value=\"Other.xml\" /></appSettings></configuration>");
+            try
+            {
+                Assert.Equal(Path.Combine(directory, "Other.xml"), _addin.DockableConfigPath);
+            }
+            finally
+            {
+                File.Delete(assemblyPath + ".config");
+            }
         }
 
         [Fact]
