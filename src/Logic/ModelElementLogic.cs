@@ -440,8 +440,16 @@ namespace GSCAMToolbox.Logic
             var kpiElement = GetKPIClassElement(repository, kpiName);
             if (kpiElement == null) return null;
             int packageId = element.PackageID;
-            repository.GetPackageByID(packageId);
-            return null;
+            Package package = repository.GetPackageByID(packageId);
+            // The entry is an Object instance of the KPI class, named after the KPI and linked
+            // from the element, so KPILogic.ExtractElementKPIs finds it among the element's
+            // connected elements.
+            Element kpiEntry = ShallowAddElement(package.Elements, kpiElement, kpiName, "Object");
+            Connector connector = element.Connectors.AddNew("", "Dependency");
+            connector.SupplierID = kpiEntry.ElementID;
+            connector.Update();
+            element.Connectors.Refresh();
+            return kpiEntry;
         }
         #endregion
         #endregion

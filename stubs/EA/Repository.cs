@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Mono.Data.Sqlite;
@@ -139,12 +140,21 @@ namespace EA
                         while (reader.Read())
                         {
                             data.Add(new XElement("Row", Enumerable.Range(0, reader.FieldCount)
-                                .Select(i => new XElement(reader.GetName(i), reader.GetValue(i)))));
+                                .Select(i => new XElement(AsSpelledIn(sql, reader.GetName(i)), reader.GetValue(i)))));
                         }
                     }
                 }
                 return new XElement("EADATA", new XElement("Dataset_0", data)).ToString();
             }
+        }
+
+        /// <summary>
+        /// SQLite names a column as the table declares it; EA answers with the query's spelling.
+        /// </summary>
+        private static string AsSpelledIn(string sql, string column)
+        {
+            Match spelled = Regex.Match(sql, @"\b" + Regex.Escape(column) + @"\b", RegexOptions.IgnoreCase);
+            return spelled.Success ? spelled.Value : column;
         }
 
         /// <summary>
