@@ -1,6 +1,5 @@
 // Replacement of the maker's Toolbox.Core library, written from its callers in this project. It
 // stands in for the maker's cross-matrix builder.
-using System.Collections.Generic;
 using System.Linq;
 using EA;
 
@@ -17,24 +16,22 @@ namespace Toolbox.Core.Logic
         /// </summary>
         public static void CreateMatrixInDiagram(Repository repository, Diagram diagram, string matrixType)
         {
-            var columns = new List<string>();
-            var rowsUsed = new Dictionary<string, int>();
-            foreach (DiagramObject diagramObject in diagram.DiagramObjects)
+            int column = 0;
+            foreach (IGrouping<string, DiagramObject> stereotypeColumn in diagram.DiagramObjects.Cast<DiagramObject>()
+                .GroupBy(diagramObject => repository.GetElementByID(diagramObject.ElementID)?.Stereotype ?? ""))
             {
-                string stereotype = repository.GetElementByID(diagramObject.ElementID)?.Stereotype ?? "";
-                if (!columns.Contains(stereotype))
+                int row = 0;
+                foreach (DiagramObject diagramObject in stereotypeColumn)
                 {
-                    columns.Add(stereotype);
-                    rowsUsed[stereotype] = 0;
+                    int width = diagramObject.right - diagramObject.left;
+                    int height = diagramObject.bottom - diagramObject.top;
+                    diagramObject.left = column * ColumnWidth;
+                    diagramObject.top = row++ * RowHeight;
+                    diagramObject.right = diagramObject.left + width;
+                    diagramObject.bottom = diagramObject.top + height;
+                    diagramObject.Update();
                 }
-
-                int width = diagramObject.right - diagramObject.left;
-                int height = diagramObject.bottom - diagramObject.top;
-                diagramObject.left = columns.IndexOf(stereotype) * ColumnWidth;
-                diagramObject.top = rowsUsed[stereotype]++ * RowHeight;
-                diagramObject.right = diagramObject.left + width;
-                diagramObject.bottom = diagramObject.top + height;
-                diagramObject.Update();
+                column++;
             }
             diagram.Update();
         }
