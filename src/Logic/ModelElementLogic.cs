@@ -180,11 +180,10 @@ namespace GSCAMToolbox.Logic
 
         public static ElementTypes GetElementTypeFromStereotype(this string stereotype)
         {
-            // Matching is by substring of each mapped stereotype, so "GSCAM::Use Case" is found
-            // under both HighLevelUseCase and UseCase, and First takes whichever entry the
-            // dictionary yields first. An empty stereotype is a substring of every entry. Only a
-            // stereotype found in no entry falls back to Component.
-            return ElementToStereotypeMap.Where(kvp => kvp.Value.Any(val => val.Contains(stereotype))).Select(kvp => kvp.Key)
+            // Only the specific (last) stereotype of each entry is matched, as a whole name with or
+            // without its profile, so "GSCAM::Use Case" and "Use Case" give UseCase. A stereotype
+            // found in no entry, an empty one included, falls back to Component.
+            return ElementToStereotypeMap.Where(kvp => kvp.Value.Last() == stereotype || kvp.Value.Last().EndsWith("::" + stereotype)).Select(kvp => kvp.Key)
                 .DefaultIfEmpty(ElementTypes.Component).First();
         }
 

@@ -100,7 +100,9 @@ namespace GSCAMToolbox.Tests
             Element refund = Add(_model.Elements, "Refund", "GSCAM::Use Case", "GSCAM::High Level Use Case", true);
             Element meter = Add(_model.Elements, "Meter", "Node", "Node", true);
             Element sensor = Add(_model.Elements, "Sensor", "Node", "Node", true);
+            Element check = Add(_model.Elements, "Check", "GSCAM::Use Case", "GSCAM::Use Case", true);
             Connect(login, pay, "Dependency");
+            Connect(login, check, "Dependency");
             Connect(login, meter, "Dependency");
             Connect(pay, refund, "Dependency");
             Connect(meter, sensor, "Dependency");
@@ -111,7 +113,7 @@ namespace GSCAMToolbox.Tests
             ModelElementLogic.AddTransformItems(transformItems, modelElements, loginItem, modelElements[0], true);
 
             Assert.Equal(new[] { "Login", "Pay", "Meter" }, transformItems.Select(item => item.Name));
-            Assert.Empty(loginItem.ChildItems);
+            Assert.Equal("Check", Assert.Single(loginItem.ChildItems).Name);
             Assert.Empty(transformItems[1].ChildItems);
             TransformChildItem child = Assert.Single(transformItems[2].ChildItems);
             Assert.Equal("Sensor", child.Name);
@@ -291,7 +293,10 @@ namespace GSCAMToolbox.Tests
             Assert.Equal("trace", ModelElementLogic.GetConnectionTypeFromElements(ElementTypes.LogicalActor, ElementTypes.BusinessActor));
             Assert.Equal("trace", ModelElementLogic.GetConnectionTypeFromElements(ElementTypes.UseCase, ElementTypes.UseCase));
 
-            Assert.Equal(ElementTypes.HighLevelUseCase, "GSCAM::Use Case".GetElementTypeFromStereotype());
+            Assert.Equal(ElementTypes.UseCase, "GSCAM::Use Case".GetElementTypeFromStereotype());
+            Assert.Equal(ElementTypes.UseCase, "Use Case".GetElementTypeFromStereotype());
+            Assert.Equal(ElementTypes.HighLevelUseCase, "High Level Use Case".GetElementTypeFromStereotype());
+            Assert.Equal(ElementTypes.Component, "".GetElementTypeFromStereotype());
             Assert.Equal(ElementTypes.Component, "Node".GetElementTypeFromStereotype());
             Assert.Equal(ElementTypes.Component, "Other".GetElementTypeFromStereotype());
             Assert.Equal("GSCAM::High Level Use Case", ElementTypes.HighLevelUseCase.GetStereotypeFromElementType());
