@@ -711,7 +711,7 @@ namespace GSCAMToolbox.Logic
 
         /// <summary>
         /// The cache is static and keeps the first object read for each id until ClearElementCache
-        /// is called. InstantiateElement clears it when it ends; LinkElement does not.
+        /// is called. InstantiateElement and LinkElement clear it when they end.
         /// </summary>
         public static Element GetElementById(Repository repository, int elementId)
         {
@@ -946,6 +946,7 @@ namespace GSCAMToolbox.Logic
             {
                 Logger.Error("!! Exception @LinkElement: " + ex.Message + " !!", true);
             }
+            ClearElementCache();
         }
         #endregion
     }
