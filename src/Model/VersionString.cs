@@ -113,5 +113,13 @@ namespace GSCAMToolbox.Model
         {
             return CompareTo(other)==0;
         }
+
+        /// <summary>
+        /// Missing parts hash as 0, as Equals compares them, so equal versions hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return (Major, Minor ?? 0, Build ?? 0).GetHashCode();
+        }
     }
 }
