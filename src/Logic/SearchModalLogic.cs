@@ -92,7 +92,8 @@ namespace GSCAMToolbox.Logic
                         // An entry "A:X" looks up a member named "XUseCase", falling back to
                         // UseCase.
                         var childItem = new TransformChildItem(FindElementType(external + "UseCase", "UseCase"),name);
-                            childItem.Parent = parent;parent.ChildItems.Add(childItem);
+                        childItem.Parent = parent;
+                        parent.ChildItems.Add(childItem);
                     }
                 }
             }
@@ -104,9 +105,9 @@ namespace GSCAMToolbox.Logic
         /// </summary>
         private static ElementTypes FindElementType(string searchedType, string defaultType)
         {
-            foreach (ElementTypes types in Enum.GetValues(typeof(ElementTypes)))
+            foreach (ElementTypes elementType in Enum.GetValues(typeof(ElementTypes)))
             {
-                if (types.ToString().Equals(searchedType)) return types;
+                if (elementType.ToString().Equals(searchedType)) return elementType;
             }
 
             return defaultType.GetElementTypeFromStereotype();
