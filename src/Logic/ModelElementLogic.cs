@@ -406,7 +406,7 @@ namespace GSCAMToolbox.Logic
                     if (transformItem.Element?.Type == "GSCAM::Use Case"
                         && transformItem.Element?.ElementID != rootElementId
                         && transformItem.Element.Connectors.Cast<Connector>()
-                            .Any(connector => connector.Stereotype.ToLower() == "invokes".ToLower() && connector.ClientID == rootElementId))
+                            .Any(connector => connector.Stereotype.ToLower() == "invokes" && connector.ClientID == rootElementId))
                     {
                         ScenarioStep step = chainScenario.Steps.AddNew(" [Invokes:" + transformItem.Element.Name + "]", "0");
                         step.Link = transformItem.Element.ElementGUID;
@@ -438,8 +438,7 @@ namespace GSCAMToolbox.Logic
         {
             var kpiElement = GetKPIClassElement(repository, kpiName);
             if (kpiElement == null) return null;
-            int packageId = element.PackageID;
-            Package package = repository.GetPackageByID(packageId);
+            Package package = repository.GetPackageByID(element.PackageID);
             // The entry is an Object instance of the KPI class, named after the KPI and linked
             // from the element, so KPILogic.ExtractElementKPIs finds it among the element's
             // connected elements.
@@ -596,8 +595,7 @@ namespace GSCAMToolbox.Logic
 
                 // New instances go into the package that owns the current diagram. newName is used
                 // for every selected element.
-                int packageId = diagram.PackageID;
-                Package package = repository.GetPackageByID(packageId);
+                Package package = repository.GetPackageByID(diagram.PackageID);
                 if (package == null) return;
 
                 foreach (Element element in repository.GetTreeSelectedElements())
