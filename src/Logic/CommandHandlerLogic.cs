@@ -173,8 +173,7 @@ namespace GSCAMToolbox.Logic
         /// </summary>
         private bool CheckMinStability(StabilityTypes minStability = StabilityTypes.stable)
         {
-            StabilityTypes stability = Toolbox.Stability;
-            return (minStability >= stability) && IsVisible;
+            return (minStability >= Toolbox.Stability) && IsVisible;
         }
 
         private bool IsAlpha()
@@ -254,7 +253,7 @@ namespace GSCAMToolbox.Logic
             Resources.AboutSGAMText,
             string.Format("Version: {0}", Info.AssemblyVersion),
             "jane.doe@university.example", "Jane Doe",
-            Properties.Resources.GSCAMIcon);
+            Resources.GSCAMIcon);
             aboutForm.ShowDialog();
         }
 
