@@ -184,10 +184,10 @@ namespace GSCAMToolbox
         }
 
         /// <summary>
-        /// Copies to arDyn only the items whose command is visible, keeping their order. Commands
-        /// with no handler count as visible. Returns true when at least one item was added.
+        /// Copies to menuItems only the items whose command is visible, keeping their order.
+        /// Commands with no handler count as visible. Returns true when at least one item was added.
         /// </summary>
-        private bool ConditionalAddItemToMenu(ref List<string> arDyn, List<string> itemsToAdd)
+        private bool ConditionalAddItemToMenu(ref List<string> menuItems, List<string> itemsToAdd)
         {
             int itemsCount = 0;
             foreach (string menuItem in itemsToAdd.Where((menuItem) =>
@@ -195,7 +195,7 @@ namespace GSCAMToolbox
                 return _commandHandler.IsCommandVisible(menuItem);
             }))
             {
-                arDyn.Add(menuItem);
+                menuItems.Add(menuItem);
                 itemsCount++;
             }
             return itemsCount > 0;
