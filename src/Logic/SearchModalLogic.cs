@@ -77,8 +77,7 @@ namespace GSCAMToolbox.Logic
                     var invokes = child.InnerText.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var invoke in invokes)
                     {
-                        var name = invoke.TrimStart(' ');
-
+                        var name = invoke;
                         var external = "";
 
                         if (invoke.Contains(":"))
